@@ -6,10 +6,8 @@ namespace BrisaVio
         /// <summary>
         /// Ids must be unique. BindingState.Init maps id to title with the indexer, so a later
         /// duplicate overwrites the title. Titles are matched case-insensitively against the
-        /// picker's selected trinkets. Effects also check ids that are not listed here, such as
-        /// evrovia_backflip, evrovia_bad_supply and evrovia_balanced_diet. Both picker queries
-        /// only walk or map this array, so those ids can become active only through
-        /// BindingState.SetIds.
+        /// picker's selected trinkets. Both picker queries only walk or map this array, so an id
+        /// missing here can become active only through BindingState.SetIds.
         /// </summary>
         public static readonly BindingDef[] All = new[]
         {
@@ -73,7 +71,53 @@ namespace BrisaVio
                 "Close your eyes when the lights on.\n"
                 + "- Light from above will burn your eyes\n"
                 + "- Reduces your walking/running speed by -70% when look up",
-                2.5f, "Binding_Icon_Light_From_The_Violet.png")
+                2.5f, "Binding_Icon_Light_From_The_Violet.png"),
+
+            new BindingDef("evrovia_backflip", "Backflip", "", "", "", 1f, "Binding_Icon_Backflip.png"),
+
+            new BindingDef("evrovia_bad_supply", "Bad Supply", "", "", "", 1f, "Binding_Icon_Bad_Supply.png"),
+
+            new BindingDef("evrovia_balanced_diet", "Balanced Diet", "", "", "", 1f, "Binding_Icon_Balanced_Diet.png"),
+
+            new BindingDef("evrovia_candle_queen", "Candle Queen", "", "", "", 1f, "Binding_Icon_Candle_Queen.png"),
+
+            new BindingDef("evrovia_close_behind", "Close Behind", "", "", "", 1f, "Binding_Icon_Close_Behind.png"),
+
+            new BindingDef("evrovia_euclid_space", "Euclid Space", "", "", "", 1f, "Binding_Icon_Euclid_Space.png"),
+
+            new BindingDef("evrovia_face_to_face", "Face To Face", "", "", "", 1f, "Binding_Icon_Face_To_Face.png"),
+
+            new BindingDef("evrovia_frostbite", "Frostbite", "", "", "", 1f, "Binding_Icon_Frostbite.png"),
+
+            new BindingDef("evrovia_have_rest", "Have Rest", "", "", "", 1f, "Binding_Icon_Have_Rest.png"),
+
+            new BindingDef("evrovia_holly", "Holly", "", "", "", 1f, "Binding_Icon_Holly.png"),
+
+            new BindingDef("evrovia_hostility_from_periphery", "Hostility From Periphery", "", "", "", 1f, "Binding_Icon_Hostility_From_Periphery.png"),
+
+            new BindingDef("evrovia_infected", "Infected", "", "", "", 1f, "Binding_Icon_Infected.png"),
+
+            new BindingDef("evrovia_jackpot", "Jackpot", "", "", "", 1f, "Binding_Icon_Jackpot.png"),
+
+            new BindingDef("evrovia_mutated_genes", "Mutated Genes", "", "", "", 1f, "Binding_Icon_Mutated_Genes.png"),
+
+            new BindingDef("evrovia_myopia", "Myopia", "", "", "", 1f, "Binding_Icon_Myopia.png"),
+
+            new BindingDef("evrovia_nerotmesis", "Nerotmesis", "", "", "", 1f, "Binding_Icon_Nerotmesis.png"),
+
+            new BindingDef("evrovia_run_away", "Run Away", "", "", "", 1f, "Binding_Icon_Run_Away.png"),
+
+            new BindingDef("evrovia_spooky_time", "Spooky Time", "", "", "", 1f, "Binding_Icon_Spooky_Time.png"),
+
+            new BindingDef("evrovia_take_five", "Take Five", "", "", "", 1f, "Binding_Icon_Take_Five.png"),
+
+            new BindingDef("evrovia_the_day_we_died", "The Day We Died", "", "", "", 1f, "Binding_Icon_The_Day_We_Died.png"),
+
+            new BindingDef("evrovia_trinity", "Trinity", "", "", "", 1f, "Binding_Icon_Trinity.png"),
+
+            new BindingDef("evrovia_unstable", "Unstable", "", "", "", 1f, "Binding_Icon_Unstable.png"),
+
+            new BindingDef("evrovia_wheel_of_fortunate", "Wheel Of Fortunate", "", "", "", 1f, "Binding_Icon_Wheel_Of_Fortunate.png")
         };
     }
 }

@@ -117,7 +117,7 @@ namespace BrisaVio
                 {
                     if (method.Name != "PlaySound") { continue; }
                     ParameterInfo[] parameters = method.GetParameters();
-                    if (parameters.Length != parameterCount || parameters[2].ParameterType != typeof(float)) { continue; }
+                    if (parameters.Length != parameterCount || !Array.Exists(parameters, p => p.Name == "volume" && p.ParameterType == typeof(float))) { continue; }
                     try
                     {
                         // A failed patch skips only this overload.

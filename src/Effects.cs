@@ -472,10 +472,9 @@ namespace BrisaVio
                 {
                     // The && short-circuits: the plain rebar keyword is tried only if no item
                     // matched both keywords, and the named fallback only if both keyword attempts
-                    // failed. This binding may use either hand; the others below ask for the right
-                    // hand.
-                    if (!ItemGrantService.GrantByAllKeywords(player, new[] { "explosive", "rebar" }, ENT_HandState.ANY)
-                        && !ItemGrantService.GrantByKeyword(player, "rebar", ENT_HandState.ANY))
+                    // failed. Each grant below asks for one item.
+                    if (!ItemGrantService.GrantByAllKeywords(player, new[] { "explosive", "rebar" }, 1)
+                        && !ItemGrantService.GrantByKeyword(player, "rebar", 1))
                     {
                         ItemGrantService.Grant(player, "Item_ExplosiveRebar",
                             new[] { "Item_Rebar_Explosive" });
@@ -483,7 +482,7 @@ namespace BrisaVio
                 }
                 if (BindingState.IsActive("evrovia_darkness"))
                 {
-                    if (!ItemGrantService.GrantByKeyword(player, "flashlight", ENT_HandState.RIGHT))
+                    if (!ItemGrantService.GrantByKeyword(player, "flashlight", 1))
                     {
                         ItemGrantService.Grant(player, "flashlight",
                             new[] { "Item_Flashlight", "Item_HandFlashlight" });
@@ -491,7 +490,7 @@ namespace BrisaVio
                 }
                 if (BindingState.IsActive("evrovia_echo"))
                 {
-                    if (!ItemGrantService.GrantByKeyword(player, "scanner", ENT_HandState.RIGHT))
+                    if (!ItemGrantService.GrantByKeyword(player, "scanner", 1))
                     {
                         ItemGrantService.Grant(player, "scanner",
                             new[] { "Item_Scanner", "Item_HandScanner" });
@@ -499,7 +498,7 @@ namespace BrisaVio
                 }
                 if (BindingState.IsActive("evrovia_trinity"))
                 {
-                    if (!ItemGrantService.GrantByKeyword(player, "spear", ENT_HandState.RIGHT))
+                    if (!ItemGrantService.GrantByKeyword(player, "spear", 1))
                     {
                         ItemGrantService.Grant(player, "spear",
                             new[] { "Item_Spear", "Item_Hands_Spear" });
@@ -507,7 +506,7 @@ namespace BrisaVio
                 }
                 if (BindingState.IsActive("evrovia_candle_queen"))
                 {
-                    if (!ItemGrantService.GrantByKeyword(player, "injector", ENT_HandState.RIGHT))
+                    if (!ItemGrantService.GrantByKeyword(player, "injector", 1))
                     {
                         ItemGrantService.Grant(player, "injector",
                             new[] { "Item_Injector", "Item_Hands_Injector" });

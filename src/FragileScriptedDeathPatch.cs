@@ -10,10 +10,10 @@ namespace BrisaVio
     internal static class FragileScriptedDeathPatch
     {
         /// <summary>
-        /// Once set, later triggers return early from Kill; nothing in this class sets it back to
-        /// false.
+        /// The frame of the last scripted death; later triggers in that same frame return early
+        /// from Kill.
         /// </summary>
-        static bool _killedThisFrame;
+        static int _killedThisFrame = -1;
 
         internal static void Apply(Harmony harmony)
         {
@@ -95,8 +95,8 @@ namespace BrisaVio
 
         static void Kill(string source)
         {
-            if (_killedThisFrame) return;
-            _killedThisFrame = true;
+            if (_killedThisFrame == Time.frameCount) return;
+            _killedThisFrame = Time.frameCount;
             try
             {
                 ENT_Player player = ENT_Player.GetPlayer();

@@ -68,6 +68,7 @@ namespace BrisaVio
                 if (Replaced.Contains(id)) continue;
                 // Recorded before instantiating, so a failed instantiate is never retried.
                 Replaced.Add(id);
+                foreach (var r in comp.GetComponentsInChildren<UnityEngine.Renderer>(true)) r.enabled = false; // hide the old button before the valve joins it, keep its behaviour
                 // Parented to the button so it shares its pose, moves with it and is destroyed
                 // with it.
                 var valve = UnityEngine.Object.Instantiate(_valvePrefab, comp.transform.position, comp.transform.rotation, comp.transform);
@@ -75,7 +76,6 @@ namespace BrisaVio
                 // Set after parenting, so the valve takes on the button's scale.
                 valve.transform.localScale = UnityEngine.Vector3.one;
                 valve.name = "evrovia_valve";
-                foreach (var r in comp.GetComponentsInChildren<UnityEngine.Renderer>(true)) r.enabled = false; // hide the old button, keep its behaviour
                 replaced++;
             }
             if (replaced > 0) WKLog.Info("Wheel: replaced " + replaced + " button(s) with valves.");

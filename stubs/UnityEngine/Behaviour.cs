@@ -1,0 +1,191 @@
+// Stand-in for the Unity engine: Behaviour, MonoBehaviour, coroutines (yield instructions) and Invoke.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Behaviour : Component
+    {
+        internal bool m_enabled = true;
+        public bool enabled
+        {
+            get => m_enabled;
+            set { if (m_enabled == value) return; m_enabled = value; Engine.EnabledChanged(this); }
+        }
+        public bool isActiveAndEnabled => m_enabled && Alive && m_go != null && m_go.activeInHierarchy;
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool m_awoken, m_started, m_running;
+        public bool useGUILayout { get; set; } = true;
+
+        public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
+        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, r => r.Origin == routine);
+        public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_routine.Owner == this) routine.m_routine.Done = true; }
+        public void StopAllCoroutines() => Coroutines.StopAll(this);
+
+        public void Invoke(string methodName, float time) => Coroutines.Invokes.Add(new Coroutines.InvokeEntry { Owner = this, Name = methodName, Due = Time.s_time + time, Repeat = -1f });
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => Coroutines.Invokes.Add(new Coroutines.InvokeEntry { Owner = this, Name = methodName, Due = Time.s_time + time, Repeat = repeatRate });
+        public void CancelInvoke() => Coroutines.Invokes.RemoveAll(e => e.Owner == this);
+        public void CancelInvoke(string methodName) => Coroutines.Invokes.RemoveAll(e => e.Owner == this && e.Name == methodName);
+        public bool IsInvoking() => Coroutines.Invokes.Exists(e => e.Owner == this);
+        public bool IsInvoking(string methodName) => Coroutines.Invokes.Exists(e => e.Owner == this && e.Name == methodName);
+
+        public static void print(object message) => Debug.Log(message);
+    }
+
+    public class YieldInstruction { }
+    public sealed class Coroutine : YieldInstruction { internal Coroutines.Routine m_routine; }
+    public sealed class WaitForSeconds : YieldInstruction { internal float m_Seconds; public WaitForSeconds(float seconds) { m_Seconds = seconds; } }
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class WaitForFixedUpdate : YieldInstruction { }
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone => true;
+        public float progress => 1f;
+        public bool allowSceneActivation { get; set; } = true;
+        public int priority { get; set; }
+        public event Action<AsyncOperation> completed { add { value?.Invoke(this); } remove { } }
+    }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public virtual void Reset() { }
+    }
+    public class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        double m_until = -1;
+        public float waitTime { get; set; }
+        public WaitForSecondsRealtime(float time) { waitTime = time; }
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (m_until < 0) m_until = Time.s_unscaled + waitTime;
+                bool wait = Time.s_unscaled < m_until - 1e-9;
+                if (!wait) m_until = -1;
+                return wait;
+            }
+        }
+        public override void Reset() { m_until = -1; }
+    }
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> m_predicate;
+        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
+        public override bool keepWaiting => !m_predicate();
+    }
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> m_predicate;
+        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
+        public override bool keepWaiting => m_predicate();
+    }
+
+    // Stand-in for Unity's coroutine scheduler: resumed once per frame after Update, WaitForEndOfFrame after OnGUI.
+    internal static class Coroutines
+    {
+        internal sealed class Routine
+        {
+            public MonoBehaviour Owner;
+            public IEnumerator Origin;
+            public readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
+            public object Wait;
+            public int LastFrame;
+            public double Until;
+            public bool Done;
+            public Coroutine Handle;
+        }
+        internal sealed class InvokeEntry { public MonoBehaviour Owner; public string Name; public double Due; public float Repeat; }
+
+        static readonly List<Routine> s_routines = new List<Routine>();
+        internal static readonly List<InvokeEntry> Invokes = new List<InvokeEntry>();
+
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
+        {
+            if (routine == null) { Debug.LogError("StartCoroutine: routine is null."); return null; }
+            if (!owner.Alive || owner.m_go == null || owner.m_go.m_isAsset || !owner.m_go.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
+                return null;
+            }
+            var r = new Routine { Owner = owner, Origin = routine };
+            r.Handle = new Coroutine { m_routine = r };
+            r.Stack.Push(routine);
+            s_routines.Add(r);
+            Advance(r);
+            return r.Handle;
+        }
+
+        internal static void Stop(MonoBehaviour owner, Predicate<Routine> match)
+        {
+            foreach (var r in s_routines) if (r.Owner == owner && match(r)) r.Done = true;
+        }
+        internal static void StopAll(MonoBehaviour owner)
+        {
+            foreach (var r in s_routines) if (ReferenceEquals(r.Owner, owner)) r.Done = true;
+        }
+        internal static void Clear() { s_routines.Clear(); Invokes.Clear(); }
+
+        static void Advance(Routine r)
+        {
+            for (int guard = 0; !r.Done; guard++)
+            {
+                if (r.Stack.Count == 0 || guard > 10000) { r.Done = true; if (guard > 10000) Debug.LogError("Coroutine stopped: too many nested steps in one frame."); break; }
+                var top = r.Stack.Peek();
+                bool more;
+                try { more = top.MoveNext(); }
+                catch (Exception e) { Debug.LogException(e); r.Done = true; break; }
+                if (r.Done) break;
+                if (!more) { r.Stack.Pop(); continue; }
+                object y = top.Current;
+                if (y is IEnumerator nested) { r.Stack.Push(nested); continue; }
+                r.Wait = y;
+                r.LastFrame = Time.frameCount;
+                if (y is WaitForSeconds ws) r.Until = Time.s_time + ws.m_Seconds;
+                break;
+            }
+        }
+
+        static bool OwnerOk(Routine r) => r.Owner.Alive && r.Owner.m_go.activeInHierarchy && !r.Owner.m_go.m_isAsset;
+
+        internal static void Step(bool endOfFrame)
+        {
+            foreach (var r in s_routines.ToArray())
+            {
+                if (r.Done) continue;
+                if (!OwnerOk(r)) { r.Done = true; continue; }
+                if (endOfFrame) { if (r.Wait is WaitForEndOfFrame) Advance(r); continue; }
+                if (r.Wait is WaitForEndOfFrame || r.LastFrame >= Time.frameCount) continue;
+                if (r.Wait is WaitForSeconds && Time.s_time < r.Until - 1e-9) continue;
+                if (r.Wait is Coroutine c && c.m_routine != null && !c.m_routine.Done) continue;
+                Advance(r);
+            }
+            // A routine waiting on another coroutine resumes in the frame that coroutine ends, as in Unity.
+            for (int pass = 0, moved = 1; pass < 8 && moved > 0 && !endOfFrame; pass++)
+            {
+                moved = 0;
+                foreach (var r in s_routines.ToArray())
+                    if (!r.Done && r.LastFrame < Time.frameCount && r.Wait is Coroutine c && c.m_routine.Done && OwnerOk(r)) { Advance(r); moved++; }
+            }
+            s_routines.RemoveAll(r => r.Done);
+        }
+
+        internal static void RunInvokes()
+        {
+            foreach (var e in Invokes.ToArray())
+            {
+                if (!e.Owner.Alive) { Invokes.Remove(e); continue; }
+                if (e.Due > Time.s_time + 1e-9 || !e.Owner.m_go.activeInHierarchy) continue;
+                if (e.Repeat > 0f) e.Due = Math.Max(e.Due + e.Repeat, Time.s_time); else Invokes.Remove(e);
+                if (Engine.FindMethod(e.Owner.GetType(), e.Name) == null) Debug.LogError("Trying to Invoke method: " + e.Owner.GetType().Name + "." + e.Name + " couldn't be called.");
+                else Engine.Call(e.Owner, e.Name);
+            }
+        }
+    }
+}
