@@ -30,7 +30,9 @@ namespace BrisaVio
                     MassForms.ClampDistance(_player);
                 }
                 TakeASliceFoodPatch.TickBreakroom();
-                SpawnInjector.Tick();
+                // Only for the bindings that start it: its 120 s window outlives the run.
+                if (BindingState.IsActive("evrovia_infected") || BindingState.IsActive("evrovia_spooky_time"))
+                    SpawnInjector.Tick();
                 if (BindingState.IsActive("evrovia_have_rest"))
                     _player.DamageGripStrength(RestStaminaDrainPerSecond * Time.deltaTime, false);
             }

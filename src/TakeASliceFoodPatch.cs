@@ -101,13 +101,13 @@ namespace BrisaVio
                 float step = 0.01f * _foodEaten;
 
                 int count = 0;
-                // FindObjectsOfTypeAll also returns inactive objects and loaded assets, not only
-                // active scene objects.
+                // FindObjectsOfTypeAll also returns inactive objects and loaded assets; prefab
+                // assets are skipped, or every later spawn (and later run) would inherit the bonus.
                 UnityEngine.Object[] entities = Resources.FindObjectsOfTypeAll(typeof(GameEntity));
                 for (int index = 0; index < entities.Length; index++)
                 {
                     GameEntity entity = entities[index] as GameEntity;
-                    if (entity == null)
+                    if (entity == null || !entity.gameObject.scene.IsValid())
                     {
                         continue;
                     }
