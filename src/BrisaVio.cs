@@ -662,8 +662,9 @@ namespace BrisaVio
 
         internal void End()
         {
-            // Clearing _active first stops Update and the patch hooks from re-darkening the scene
-            // while it is being restored.
+            // Only a run that Begin darkened has saved lighting to put back. Clearing _active first
+            // stops Update and the patch hooks from re-darkening the scene while it is being restored.
+            if (!_active) return;
             _active = false;
             try
             {

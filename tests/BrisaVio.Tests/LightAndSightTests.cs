@@ -82,6 +82,17 @@ namespace BrisaVio.Tests
         }
 
         [Fact]
+        public void ARunWithoutDarknessLeavesTheLightingAsItWas()
+        {
+            Color ambient = RenderSettings.ambientLight;
+            Light sun = RenderSettings.sun;
+            Start("evrovia_echo");
+            Host.EndRun();
+            Assert.Equal(ambient, RenderSettings.ambientLight);
+            Assert.Same(sun, RenderSettings.sun);
+        }
+
+        [Fact]
         public void VioletDiscInViewBuildsTheOmenAndHurtsUntilLookedAway()
         {
             ENT_Player player = Start("evrovia_light_from_the_violet");
