@@ -26,8 +26,9 @@ public static partial class GameContent
         AddItem("Item_Milk", "Milk", Food("Item_Hands_Milk", "Milk_Can"), "drink");
         db.spriteAssets.Add(Icon("Cookie"));
 
+        // The hunger meter is fed by food; milk is a drink it does not take.
         PerkModule_HungerMeter hunger = new PerkModule_HungerMeter { name = "hunger_meter" };
-        hunger.consumeBuffIDs.AddRange(new[] { "Food_Bar", "Food_Fruit", "Milk_Can", "Beans" });
+        hunger.consumeBuffIDs.AddRange(new[] { "Food_Bar", "Food_Fruit", "Beans" });
         Perk hungerPerk = AddPerk("Perk_Hunger", "hunger", "Hunger", hunger);
         Perk climber = AddPerk("Perk_Climber", "climber", "Climber", null);
         Perk sprinter = AddPerk("Perk_Sprinter", "sprinter", "Sprinter", null);
