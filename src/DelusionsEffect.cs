@@ -70,6 +70,9 @@ namespace BrisaVio
             return typeof(Item).GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
         }
 
+        /// <summary>The item's own look: its remembered originals once a swap has run, else its current data.</summary>
+        private static ItemVisual OwnLook(Item item) { ItemVisual v; return Originals.TryGetValue(item, out v) ? v : Snapshot(item); }
+
         private static ItemVisual Snapshot(Item item)
         {
             ItemVisual v = new ItemVisual();
@@ -126,9 +129,9 @@ namespace BrisaVio
                 int[] target = Derange(members);
 
                 // Snapshots BEFORE any assignment: a group member is also another item's donor, so its own visuals
-                // must be read before it is overwritten.
+                // must be read before it is overwritten (after an earlier swap, its remembered originals).
                 List<ItemVisual> snaps = new List<ItemVisual>();
-                for (int i = 0; i < items.Count; i++) snaps.Add(Snapshot(items[i]));
+                for (int i = 0; i < items.Count; i++) snaps.Add(OwnLook(items[i]));
 
                 for (int i = 0; i < items.Count; i++)
                 {
@@ -818,12 +821,13 @@ namespace BrisaVio
                 int handPick = UnityEngine.Random.Range(handAttempt, prefabs.Count);
                 Item_Object temp = prefabs[handAttempt]; prefabs[handAttempt] = prefabs[handPick]; prefabs[handPick] = temp;
                 Item_Object donorForHand = prefabs[handAttempt];
-                // Skips donors whose sprite is already the item's sprite, by reference.
-                if (donorForHand != null && donorForHand.itemData != null && donorForHand.itemData.normalSprite != null && !ReferenceEquals(item.normalSprite, donorForHand.itemData.normalSprite))
+                Sprite donorSprite = donorForHand == null || donorForHand.itemData == null ? null : OwnLook(donorForHand.itemData).Sprite;
+                // Skips donors whose own sprite is already the item's sprite, by reference.
+                if (donorSprite != null && !ReferenceEquals(item.normalSprite, donorSprite))
                 {
                     // This is not recorded in Originals. RestoreItemData only puts back items that
                     // SwapItemData recorded.
-                    item.normalSprite = donorForHand.itemData.normalSprite;
+                    item.normalSprite = donorSprite;
                     WKLog.Info("Delusions: item '" + targetKey + "' sprite -> '" + Key(ItemName(donorForHand)) + "'.");
                     return true;
                 }
@@ -850,9 +854,8 @@ namespace BrisaVio
                 if (p == null || p.itemData == null) continue;
                 string nm = Key(ItemName(p));
                 if (string.IsNullOrEmpty(nm) || string.Equals(nm, targetKey, StringComparison.OrdinalIgnoreCase)) continue;
-                // The data field is read directly, so a hand prefab already swapped in by
-                // SwapItemData is what goes into the pool.
-                HandItem hand = p.itemData.handItemAsset;
+                // The member's own hand prefab, not the one SwapItemData put in its data.
+                HandItem hand = OwnLook(p.itemData).HandItem;
                 if (hand == null) hand = FindLoadedHandPrefab(nm);
                 if (hand != null) pool.Add(hand);
             }
