@@ -13,12 +13,4 @@ public class DenizenSpawnInfo
 public class ENV_DenizenWaveZone : MonoBehaviour
 {
     public List<DenizenSpawnInfo> denizenSpawnInfos = new List<DenizenSpawnInfo>();
-
-    // Spawns a wave: each entry comes up by its chance.
-    public void SpawnWave()
-    {
-        foreach (DenizenSpawnInfo info in denizenSpawnInfos)
-            if (info != null && info.denizenPrefab != null && Random.value <= info.spawnChance)
-                Instantiate(info.denizenPrefab.gameObject, transform.position, Quaternion.identity);
-    }
 }

@@ -21,7 +21,6 @@ namespace UnityEngine.AddressableAssets
         {
             internal readonly List<object> Order = new List<object>();
             internal readonly Dictionary<object, Object> Assets = new Dictionary<object, Object>();
-            public string LocatorId => "StandInContent";
             public IEnumerable<object> Keys => Order.ToArray();
         }
         static readonly Registry s_registry = new Registry();
@@ -47,10 +46,6 @@ namespace UnityEngine.AddressableAssets
             }
             return new AsyncOperationHandle<TObject>(default, AsyncOperationStatus.Failed, new InvalidKeyException(key, typeof(TObject)));
         }
-
-        public static void Release<TObject>(TObject obj) { }
-        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) { }
-        public static bool ReleaseInstance(GameObject instance) { if (instance != null) Object.Destroy(instance); return instance != null; }
     }
 }
 
@@ -58,7 +53,6 @@ namespace UnityEngine.AddressableAssets.ResourceLocators
 {
     public interface IResourceLocator
     {
-        string LocatorId { get; }
         IEnumerable<object> Keys { get; }
     }
 }
@@ -78,10 +72,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             m_valid = true; Result = result; Status = status; OperationException = exception;
         }
         public bool IsDone => m_valid;
-        public bool IsValid() => m_valid;
-        public float PercentComplete => m_valid ? 1f : 0f;
-        public string DebugName => typeof(TObject).Name;
-        public System.Threading.Tasks.Task<TObject> Task => System.Threading.Tasks.Task.FromResult(Result);
         public TObject WaitForCompletion() => Result;
         public event Action<AsyncOperationHandle<TObject>> Completed { add { value?.Invoke(this); } remove { } }
         object IEnumerator.Current => null;

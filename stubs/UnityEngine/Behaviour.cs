@@ -19,73 +19,14 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool m_awoken, m_started, m_running;
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, r => r.Origin == routine);
-        public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_routine.Owner == this) routine.m_routine.Done = true; }
-        public void StopAllCoroutines() => Coroutines.StopAll(this);
-
-        public void Invoke(string methodName, float time) => Coroutines.Invokes.Add(new Coroutines.InvokeEntry { Owner = this, Name = methodName, Due = Time.s_time + time, Repeat = -1f });
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Coroutines.Invokes.Add(new Coroutines.InvokeEntry { Owner = this, Name = methodName, Due = Time.s_time + time, Repeat = repeatRate });
-        public void CancelInvoke() => Coroutines.Invokes.RemoveAll(e => e.Owner == this);
-        public void CancelInvoke(string methodName) => Coroutines.Invokes.RemoveAll(e => e.Owner == this && e.Name == methodName);
-        public bool IsInvoking() => Coroutines.Invokes.Exists(e => e.Owner == this);
-        public bool IsInvoking(string methodName) => Coroutines.Invokes.Exists(e => e.Owner == this && e.Name == methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }
     public sealed class Coroutine : YieldInstruction { internal Coroutines.Routine m_routine; }
-    public sealed class WaitForSeconds : YieldInstruction { internal float m_Seconds; public WaitForSeconds(float seconds) { m_Seconds = seconds; } }
+    public sealed class WaitForSeconds : YieldInstruction { internal float m_Seconds; }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone => true;
-        public float progress => 1f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed { add { value?.Invoke(this); } remove { } }
-    }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        double m_until = -1;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_until < 0) m_until = Time.s_unscaled + waitTime;
-                bool wait = Time.s_unscaled < m_until - 1e-9;
-                if (!wait) m_until = -1;
-                return wait;
-            }
-        }
-        public override void Reset() { m_until = -1; }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => !m_predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => m_predicate();
-    }
 
     // Stand-in for Unity's coroutine scheduler: resumed once per frame after Update, WaitForEndOfFrame after OnGUI.
     internal static class Coroutines
@@ -93,7 +34,6 @@ namespace UnityEngine
         internal sealed class Routine
         {
             public MonoBehaviour Owner;
-            public IEnumerator Origin;
             public readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
             public object Wait;
             public int LastFrame;
@@ -114,7 +54,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var r = new Routine { Owner = owner, Origin = routine };
+            var r = new Routine { Owner = owner };
             r.Handle = new Coroutine { m_routine = r };
             r.Stack.Push(routine);
             s_routines.Add(r);
@@ -122,15 +62,10 @@ namespace UnityEngine
             return r.Handle;
         }
 
-        internal static void Stop(MonoBehaviour owner, Predicate<Routine> match)
-        {
-            foreach (var r in s_routines) if (r.Owner == owner && match(r)) r.Done = true;
-        }
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (var r in s_routines) if (ReferenceEquals(r.Owner, owner)) r.Done = true;
         }
-        internal static void Clear() { s_routines.Clear(); Invokes.Clear(); }
 
         static void Advance(Routine r)
         {

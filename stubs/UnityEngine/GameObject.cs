@@ -30,7 +30,6 @@ namespace UnityEngine
 
         internal override bool Alive => !m_dead;
         public Transform transform => m_comps.Count > 0 ? m_comps[0] as Transform : null;
-        public GameObject gameObject => this;
         public string tag { get => m_tag; set => m_tag = value ?? "Untagged"; }
         public bool CompareTag(string tag) => m_tag == tag;
         public bool activeSelf => m_activeSelf;
@@ -82,10 +81,8 @@ namespace UnityEngine
         public T GetComponent<T>() { foreach (var c in m_comps) if (c is T t) return t; return default; }
         public Component GetComponent(Type type) { foreach (var c in m_comps) if (type.IsInstanceOfType(c)) return c; return null; }
         public Component GetComponent(string type) { foreach (var c in m_comps) if (c.GetType().Name == type || c.GetType().FullName == type) return c; return null; }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }
         public void GetComponents<T>(List<T> results) { results.Clear(); foreach (var c in m_comps) if (c is T t) results.Add(t); }
-        public Component[] GetComponents(Type type) => m_comps.FindAll(type.IsInstanceOfType).ToArray();
 
         internal IEnumerable<Component> Down(bool includeInactive)
         {
@@ -108,12 +105,8 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) => First<T>(Down(includeInactive));
         public Component GetComponentInChildren(Type type, bool includeInactive = false) => First(Down(includeInactive), type);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Many<T>(Down(includeInactive));
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { result.Clear(); result.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Many(Down(includeInactive), type);
         public T GetComponentInParent<T>(bool includeInactive = false) => First<T>(Up(includeInactive));
-        public Component GetComponentInParent(Type type, bool includeInactive = false) => First(Up(includeInactive), type);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => Many<T>(Up(includeInactive));
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => Many(Up(includeInactive), type);
 
         public static GameObject Find(string name)
         {
@@ -122,13 +115,6 @@ namespace UnityEngine
             return null;
         }
         static string PathOf(GameObject go) => go.transform.m_parent == null ? go.name : PathOf(go.transform.m_parent.m_go) + "/" + go.name;
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in Engine.Scene.ToArray()) if (go.activeInHierarchy && go.m_tag == tag) return go;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.Scene.FindAll(go => go.activeInHierarchy && go.m_tag == tag).ToArray();
 
         static readonly Dictionary<PrimitiveType, Mesh> s_meshes = new Dictionary<PrimitiveType, Mesh>();
         static Material s_defaultMaterial;
@@ -156,7 +142,6 @@ namespace UnityEngine
         internal GameObject m_go;
         public GameObject gameObject => m_go;
         public Transform transform => m_go?.transform;
-        public string tag { get => m_go.tag; set => m_go.tag = value; }
         public bool CompareTag(string tag) => m_go.CompareTag(tag);
         internal override string GetName() => m_go != null ? m_go.name : base.GetName();
         internal override void SetName(string value) { if (m_go != null) m_go.name = value; else base.SetName(value); }
@@ -164,20 +149,10 @@ namespace UnityEngine
 
         public T GetComponent<T>() => m_go.GetComponent<T>();
         public Component GetComponent(Type type) => m_go.GetComponent(type);
-        public Component GetComponent(string type) => m_go.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => m_go.TryGetComponent(out component);
         public T[] GetComponents<T>() => m_go.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => m_go.GetComponents(results);
-        public Component[] GetComponents(Type type) => m_go.GetComponents(type);
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_go.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => m_go.GetComponentInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_go.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => m_go.GetComponentsInChildren(includeInactive, result);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_go.GetComponentsInChildren(type, includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => m_go.GetComponentInParent<T>(includeInactive);
-        public Component GetComponentInParent(Type type, bool includeInactive = false) => m_go.GetComponentInParent(type, includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_go.GetComponentsInParent<T>(includeInactive);
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => m_go.GetComponentsInParent(type, includeInactive);
     }
 }
 
@@ -185,30 +160,11 @@ namespace UnityEngine.SceneManagement
 {
     public struct Scene
     {
-        internal static readonly Scene Main = new Scene { m_handle = 1, m_name = "Main" };
-        internal static readonly Scene DontDestroy = new Scene { m_handle = 2, m_name = "DontDestroyOnLoad" };
+        internal static readonly Scene Main = new Scene { m_handle = 1 };
+        internal static readonly Scene DontDestroy = new Scene { m_handle = 2 };
         int m_handle;
-        string m_name;
-        public int handle => m_handle;
-        public string name => m_name;
         public bool IsValid() => m_handle != 0;
-        public bool isLoaded => m_handle != 0;
-        public int buildIndex => m_handle == 1 ? 0 : -1;
-        public int rootCount => GetRootGameObjects().Length;
-        public GameObject[] GetRootGameObjects()
-        {
-            int h = m_handle;
-            return Engine.Scene.FindAll(go => go.Alive && go.transform.m_parent == null && go.scene.m_handle == h).ToArray();
-        }
-        public static bool operator ==(Scene a, Scene b) => a.m_handle == b.m_handle;
-        public static bool operator !=(Scene a, Scene b) => a.m_handle != b.m_handle;
         public override bool Equals(object o) => o is Scene s && s.m_handle == m_handle;
         public override int GetHashCode() => m_handle;
-    }
-
-    public static class SceneManager
-    {
-        public static int sceneCount => 1;
-        public static Scene GetActiveScene() => Scene.Main;
     }
 }

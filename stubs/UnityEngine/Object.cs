@@ -44,21 +44,14 @@ namespace UnityEngine
         public static void Destroy(Object obj) => Engine.QueueDestroy(obj, 0f);
         public static void Destroy(Object obj, float t) => Engine.QueueDestroy(obj, t);
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Engine.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
             if (go != null) go.transform.root.gameObject.m_persistent = true;
         }
 
-        public static Object Instantiate(Object original) => Engine.Clone(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => Engine.Clone(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Engine.Clone(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Clone(original, null, false, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Engine.Clone(original, parent, false, position, rotation);
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Engine.Clone(original, parent, worldPositionStays, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, false, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, parent, false, position, rotation);
 
@@ -66,12 +59,8 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type, bool includeInactive) => Engine.FindInScene(type, includeInactive).ToArray();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Engine.FindInScene(typeof(T), includeInactive).ConvertAll(o => (T)o).ToArray();
-        public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
         public static Object FindObjectOfType(Type type, bool includeInactive) { var l = Engine.FindInScene(type, includeInactive); return l.Count > 0 ? l[0] : null; }
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
     }
 
     public class ScriptableObject : Object
@@ -79,17 +68,6 @@ namespace UnityEngine
         internal bool m_enabledCalled;
 
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type t;
-                try { t = asm.GetType(className); } catch { continue; }
-                if (t != null) return CreateInstance(t);
-            }
-            Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
-            return null;
-        }
         public static ScriptableObject CreateInstance(Type type)
         {
             if (type == null || type.IsAbstract || !typeof(ScriptableObject).IsAssignableFrom(type))
@@ -101,7 +79,6 @@ namespace UnityEngine
             Engine.StartScriptable(so);
             return so;
         }
-        public void SetDirty() { }
     }
 
     // Stand-in for Unity's object registry and life cycle: every live Object, the scene, pending destruction,
@@ -224,8 +201,6 @@ namespace UnityEngine
                 foreach (var p in due) DestroyNow(p.Key);
             }
         }
-
-        internal static void ClearPending() => s_pending.Clear();
 
         internal static void DestroyNow(Object obj)
         {

@@ -9,11 +9,7 @@ namespace UnityEngine
     public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3, Rectangle = 3, Disc = 4 }
     public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
     public enum LightRenderMode { Auto = 0, ForcePixel = 1, ForceVertex = 2 }
-    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
-    public enum LightmapsMode { NonDirectional = 0, CombinedDirectional = 1 }
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, R8 = 63 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
     [Flags] public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, BakedEmissive = 2, AnyEmissive = 3, EmissiveIsBlack = 4 }
 
@@ -21,19 +17,11 @@ namespace UnityEngine
     {
         float? m_aspect;
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
-        public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public float aspect { get => m_aspect ?? (float)Screen.width / Math.Max(1, Screen.height); set => m_aspect = value; }
-        public void ResetAspect() => m_aspect = null;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
 
         static IEnumerable<Camera> Live()
         {
@@ -42,9 +30,7 @@ namespace UnityEngine
                     foreach (var c in go.m_comps) if (c is Camera cam && cam.enabled && cam.Alive) yield return cam;
         }
         public static Camera main { get { foreach (var c in Live()) if (c.CompareTag("MainCamera")) return c; return null; } }
-        public static Camera current => main;
         public static Camera[] allCameras => new List<Camera>(Live()).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         float TanHalf => (float)Math.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
         public Vector3 WorldToViewportPoint(Vector3 position)
@@ -56,24 +42,6 @@ namespace UnityEngine
             float d = Math.Abs(z) < 1e-6f ? (z < 0 ? -1e-6f : 1e-6f) : z;
             return new Vector3(0.5f + 0.5f * local.x / (d * TanHalf * aspect), 0.5f + 0.5f * local.y / (d * TanHalf), z);
         }
-        public Vector3 ViewportToWorldPoint(Vector3 v)
-        {
-            float z = v.z;
-            Vector3 local = orthographic
-                ? new Vector3((v.x - 0.5f) * 2f * orthographicSize * aspect, (v.y - 0.5f) * 2f * orthographicSize, z)
-                : new Vector3((v.x - 0.5f) * 2f * z * TanHalf * aspect, (v.y - 0.5f) * 2f * z * TanHalf, z);
-            return transform.position + transform.rotation * local;
-        }
-        public Vector3 WorldToScreenPoint(Vector3 p) { var v = WorldToViewportPoint(p); return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
-        public Vector3 ScreenToWorldPoint(Vector3 p) => ViewportToWorldPoint(ScreenToViewportPoint(p));
-        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z);
-        public Vector3 ViewportToScreenPoint(Vector3 p) => new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z);
-        public Ray ViewportPointToRay(Vector3 v)
-        {
-            if (orthographic) return new Ray(ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane)), transform.forward);
-            return new Ray(transform.position, ViewportToWorldPoint(new Vector3(v.x, v.y, 1f)) - transform.position);
-        }
-        public Ray ScreenPointToRay(Vector3 p) => ViewportPointToRay(ScreenToViewportPoint(p));
     }
 
     public sealed class Light : Behaviour
@@ -81,16 +49,10 @@ namespace UnityEngine
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
-        public float bounceIntensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public float spotAngle { get; set; } = 30f;
-        public float innerSpotAngle { get; set; } = 21.8f;
         public LightShadows shadows { get; set; } = LightShadows.None;
-        public float shadowStrength { get; set; } = 1f;
         public LightRenderMode renderMode { get; set; } = LightRenderMode.Auto;
-        public int cullingMask { get; set; } = -1;
-        public float colorTemperature { get; set; } = 6570f;
-        public Texture cookie { get; set; }
     }
 
     public class Renderer : Component
@@ -100,28 +62,16 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool receiveShadows { get; set; } = true;
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public int lightmapIndex { get; set; } = -1;
-        public bool isVisible => enabled && Alive && m_go.activeInHierarchy;
-        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
         public Material sharedMaterial
         {
             get => m_materials.Length > 0 ? m_materials[0] : null;
             set { if (m_materials.Length == 0) m_materials = new Material[1]; else m_materials = (Material[])m_materials.Clone(); m_materials[0] = value; }
         }
-        public Material[] sharedMaterials { get => (Material[])m_materials.Clone(); set => m_materials = value == null ? new Material[0] : (Material[])value.Clone(); }
-        // Like Unity: the first read of material/materials gives this renderer its own copies.
+        // Like Unity: the first read of material gives this renderer its own copies.
         public Material material
         {
             get { Instance(); return sharedMaterial; }
             set { sharedMaterial = value; m_instanced = true; }
-        }
-        public Material[] materials
-        {
-            get { Instance(); return sharedMaterials; }
-            set { sharedMaterials = value; m_instanced = true; }
         }
         void Instance()
         {
@@ -137,35 +87,19 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
-        public Vector2 size { get; set; } = Vector2.one;
     }
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public sealed class Mesh : Object
     {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-        public Vector3[] normals { get; set; } = new Vector3[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
-        public int[] triangles { get; set; } = new int[0];
-        public Bounds bounds { get; set; } = new Bounds(Vector3.zero, Vector3.one);
-        public int vertexCount => vertices.Length;
-        public int subMeshCount { get; set; } = 1;
-        public bool isReadable => true;
-        public void RecalculateNormals() { }
-        public void RecalculateBounds() { }
-        public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0]; }
     }
 
     public sealed class Shader : Object
     {
         static readonly Dictionary<string, Shader> s_found = new Dictionary<string, Shader>();
-        static readonly Dictionary<string, int> s_ids = new Dictionary<string, int>();
         static readonly string[] s_builtin = { "_Color", "_MainTex", "_EmissionColor", "_EmissionMap", "_Cutoff", "_Glossiness", "_Metallic", "_BumpMap", "_Mode", "_SrcBlend", "_DstBlend", "_ZWrite" };
         static readonly string[] s_urp = { "_BaseColor", "_BaseMap", "_EmissionColor", "_EmissionMap", "_Cutoff", "_Smoothness", "_Metallic", "_BumpMap", "_Surface", "_SrcBlend", "_DstBlend", "_ZWrite" };
         // Never null: an unknown name gives a new named shader (with the usual built-in property names).
@@ -175,9 +109,6 @@ namespace UnityEngine
             if (!s_found.TryGetValue(name, out var s) || !s) s_found[name] = s = new Shader { name = name };
             return s;
         }
-        public static int PropertyToID(string name) { if (!s_ids.TryGetValue(name, out int id)) s_ids[name] = id = s_ids.Count + 1; return id; }
-        internal static string NameOf(int id) { foreach (var p in s_ids) if (p.Value == id) return p.Key; return "#" + id; }
-        public bool isSupported => true;
         public int renderQueue => name.Contains("Transparent") ? 3000 : 2000;
         internal bool Has(string property) => Array.IndexOf(name.Contains("Universal") || name.Contains("URP") ? s_urp : s_builtin, property) >= 0;
     }
@@ -189,7 +120,6 @@ namespace UnityEngine
         int m_queue = -1;
         public Shader shader { get; set; }
         public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; } = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
-        public bool enableInstancing { get; set; }
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
         {
@@ -200,34 +130,16 @@ namespace UnityEngine
         public int renderQueue { get => m_queue >= 0 ? m_queue : shader != null ? shader.renderQueue : 2000; set => m_queue = value; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => Get("_MainTex_ST_o", Vector2.zero); set => m_props["_MainTex_ST_o"] = value; }
-        public Vector2 mainTextureScale { get => Get("_MainTex_ST_s", Vector2.one); set => m_props["_MainTex_ST_s"] = value; }
         public string[] shaderKeywords { get => m_keywords.ToArray(); set { m_keywords.Clear(); if (value != null) m_keywords.AddRange(value); } }
 
         T Get<T>(string n, T fallback) => m_props.TryGetValue(n, out var v) && v is T t ? t : fallback;
         public bool HasProperty(string name) => m_props.ContainsKey(name) || (shader != null && shader.Has(name));
-        public bool HasProperty(int id) => HasProperty(Shader.NameOf(id));
         public void SetColor(string name, Color value) => m_props[name] = value;
-        public void SetColor(int id, Color value) => SetColor(Shader.NameOf(id), value);
         public Color GetColor(string name) => Get(name, name == "_Color" || name == "_BaseColor" ? Color.white : Color.clear);
-        public Color GetColor(int id) => GetColor(Shader.NameOf(id));
-        public void SetFloat(string name, float value) => m_props[name] = value;
-        public void SetFloat(int id, float value) => SetFloat(Shader.NameOf(id), value);
-        public float GetFloat(string name) => Get(name, 0f);
-        public float GetFloat(int id) => GetFloat(Shader.NameOf(id));
         public void SetInt(string name, int value) => m_props[name] = (float)value;
-        public int GetInt(string name) => (int)GetFloat(name);
-        public void SetInteger(string name, int value) => SetInt(name, value);
-        public int GetInteger(string name) => GetInt(name);
-        public void SetVector(string name, Vector4 value) => m_props[name] = value;
-        public Vector4 GetVector(string name) => Get(name, Vector4.zero);
         public void SetTexture(string name, Texture value) => m_props[name] = value;
-        public void SetTexture(int id, Texture value) => SetTexture(Shader.NameOf(id), value);
         public Texture GetTexture(string name) => Get<Texture>(name, null);
-        public Texture GetTexture(int id) => GetTexture(Shader.NameOf(id));
         public void EnableKeyword(string keyword) { if (!m_keywords.Contains(keyword)) m_keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
         public void CopyPropertiesFromMaterial(Material mat)
         {
             foreach (var p in mat.m_props) m_props[p.Key] = p.Value;
@@ -241,10 +153,6 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
     }
 
     public sealed class Texture2D : Texture
@@ -262,37 +170,27 @@ namespace UnityEngine
         public override int width { get => m_w; set { } }
         public override int height { get => m_h; set { } }
         public TextureFormat format { get; private set; }
-        public int mipmapCount => 1;
-        public bool isReadable => true;
         Color[] Px => m_px ??= Filled(m_w * m_h, m_fill);
         static Color[] Filled(int n, Color c) { var a = new Color[n]; for (int i = 0; i < n; i++) a[i] = c; return a; }
 
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_w && y < m_h) Px[y * m_w + x] = color; }
-        public Color GetPixel(int x, int y) => Px[Mathf.Clamp(y, 0, m_h - 1) * m_w + Mathf.Clamp(x, 0, m_w - 1)];
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * m_w), (int)(v * m_h));
         public void SetPixels(Color[] colors) => SetPixels(0, 0, m_w, m_h, colors);
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
             if (colors == null || colors.Length < blockWidth * blockHeight) throw new ArgumentException("Texture2D.SetPixels: size of data to be filled was larger than the size of data.");
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
-        public Color[] GetPixels() => (Color[])Px.Clone();
         public void Apply() { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
         public bool Reinitialize(int width, int height) { m_w = Math.Max(1, width); m_h = Math.Max(1, height); m_px = null; return true; }
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Reinitialize(width, height); }
-        public bool Resize(int width, int height) => Reinitialize(width, height);
         internal void Load(int width, int height) { Reinitialize(width, height); format = TextureFormat.RGBA32; m_fill = Color.clear; }
 
-        static Texture2D s_white, s_black, s_gray;
+        static Texture2D s_white;
         static Texture2D Builtin(ref Texture2D t, string n, Color c)
         {
             if (!t) { t = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = n }; t.m_fill = c; }
             return t;
         }
         public static Texture2D whiteTexture => Builtin(ref s_white, "UnityWhite", Color.white);
-        public static Texture2D blackTexture => Builtin(ref s_black, "UnityBlack", Color.black);
-        public static Texture2D grayTexture => Builtin(ref s_gray, "UnityGrey", Color.gray);
     }
 
     public static class ImageConversion
@@ -318,15 +216,10 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
         public Vector4 border { get; private set; }
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) => Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) => Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
         {
             if (texture == null) { Debug.LogError("Sprite.Create: texture is null."); return null; }
@@ -337,58 +230,34 @@ namespace UnityEngine
     public sealed class LightmapData
     {
         public Texture2D lightmapColor { get; set; }
-        public Texture2D lightmapDir { get; set; }
-        public Texture2D shadowMask { get; set; }
     }
 
     public static class LightmapSettings
     {
         public static LightmapData[] lightmaps { get; set; } = new LightmapData[0];
-        public static LightmapsMode lightmapsMode { get; set; } = LightmapsMode.NonDirectional;
     }
 
     public static class RenderSettings
     {
         public static Color ambientLight { get; set; } = new Color(0.212f, 0.227f, 0.259f, 1f);
-        public static Color ambientSkyColor { get; set; } = new Color(0.212f, 0.227f, 0.259f, 1f);
-        public static Color ambientEquatorColor { get; set; } = new Color(0.114f, 0.125f, 0.133f, 1f);
-        public static Color ambientGroundColor { get; set; } = new Color(0.047f, 0.043f, 0.035f, 1f);
         public static float ambientIntensity { get; set; } = 1f;
         public static Rendering.AmbientMode ambientMode { get; set; } = Rendering.AmbientMode.Skybox;
         public static float reflectionIntensity { get; set; } = 1f;
-        public static int reflectionBounces { get; set; } = 1;
         public static Light sun { get; set; }
         public static bool fog { get; set; }
         public static Color fogColor { get; set; } = new Color(0.5f, 0.5f, 0.5f, 1f);
         public static float fogDensity { get; set; } = 0.01f;
-        public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
-        public static float fogStartDistance { get; set; }
-        public static float fogEndDistance { get; set; } = 300f;
-        public static Material skybox { get; set; }
-        public static Color subtractiveShadowColor { get; set; } = new Color(0.42f, 0.478f, 0.627f, 1f);
     }
 
     public static class QualitySettings
     {
-        static int s_level = 0;
         public static int pixelLightCount { get; set; } = 4;
-        public static float shadowDistance { get; set; } = 150f;
-        public static int vSyncCount { get; set; } = 1;
-        public static int antiAliasing { get; set; }
-        public static float lodBias { get; set; } = 1f;
-        public static string[] names => new[] { "Low", "Medium", "High" };
-        public static int GetQualityLevel() => s_level;
-        public static void SetQualityLevel(int index) => s_level = index;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => s_level = index;
     }
 
     public static class Screen
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
-        public static float dpi { get; set; } = 96f;
-        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
     }
 }
 
@@ -396,5 +265,4 @@ namespace UnityEngine.Rendering
 {
     public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
     public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
-    public enum DefaultReflectionMode { Skybox = 0, Custom = 1 }
 }
