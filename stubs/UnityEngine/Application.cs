@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: Time, Application, Debug (console log), Cursor, Input/KeyCode, Resources and the
-// usual script attributes.
+// Stand-in for the Unity engine: Time, Application, Debug (console log), Cursor, Input/KeyCode, Resources and
+// RequireComponent.
 using System;
 using System.Collections.Generic;
 

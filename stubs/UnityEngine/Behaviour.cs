@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Behaviour, MonoBehaviour, coroutines (yield instructions) and Invoke.
+// Stand-in for the Unity engine: Behaviour, MonoBehaviour and coroutines (yield instructions).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -41,10 +41,8 @@ namespace UnityEngine
             public bool Done;
             public Coroutine Handle;
         }
-        internal sealed class InvokeEntry { public MonoBehaviour Owner; public string Name; public double Due; public float Repeat; }
 
         static readonly List<Routine> s_routines = new List<Routine>();
-        internal static readonly List<InvokeEntry> Invokes = new List<InvokeEntry>();
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
@@ -109,18 +107,6 @@ namespace UnityEngine
                     if (!r.Done && r.LastFrame < Time.frameCount && r.Wait is Coroutine c && c.m_routine.Done && OwnerOk(r)) { Advance(r); moved++; }
             }
             s_routines.RemoveAll(r => r.Done);
-        }
-
-        internal static void RunInvokes()
-        {
-            foreach (var e in Invokes.ToArray())
-            {
-                if (!e.Owner.Alive) { Invokes.Remove(e); continue; }
-                if (e.Due > Time.s_time + 1e-9 || !e.Owner.m_go.activeInHierarchy) continue;
-                if (e.Repeat > 0f) e.Due = Math.Max(e.Due + e.Repeat, Time.s_time); else Invokes.Remove(e);
-                if (Engine.FindMethod(e.Owner.GetType(), e.Name) == null) Debug.LogError("Trying to Invoke method: " + e.Owner.GetType().Name + "." + e.Name + " couldn't be called.");
-                else Engine.Call(e.Owner, e.Name);
-            }
         }
     }
 }

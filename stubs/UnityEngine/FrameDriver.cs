@@ -32,7 +32,6 @@ namespace UnityEngine
                 foreach (var mb in all) if (Runnable(mb) && !mb.m_started) Start(mb);
                 Pass(all, "FixedUpdate");
                 Pass(all, "Update");
-                Coroutines.RunInvokes();
                 Coroutines.Step(false);
                 Pass(all, "LateUpdate");
                 GUI.s_drawn.Clear();

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: immediate-mode GUI (GUI, GUIStyle, GUIContent, GUISkin, Font) and
-// UnityEngine.UI components (Graphic, Image, Text). Nothing is drawn: GUI calls record their text for
+// UnityEngine.UI components (Graphic, Image). Nothing is drawn: GUI calls record their text for
 // FrameDriver.Drawn, and GUI.Button returns true for a click queued with FrameDriver.Click.
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: plain value types and math (Vector2/3/4, Quaternion, Color, Rect, Bounds, Ray, Mathf, Random).
+// Stand-in for the Unity engine: plain value types and math (Vector2/3/4, Quaternion, Color, Rect, Mathf, Random).
 using System;
 using System.Globalization;
 
