@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: Time, Application, Debug (console log), Cursor, Input/KeyCode, Resources and
-// RequireComponent.
+// Stand-in for the Unity engine: Time, Application, Debug (console log), Cursor, Input/KeyCode, Resources.
 using System;
 using System.Collections.Generic;
 
@@ -102,11 +101,5 @@ namespace UnityEngine
             return Engine.All.FindAll(o => o.Alive && type.IsInstanceOfType(o)).ToArray();
         }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Array.ConvertAll(FindObjectsOfTypeAll(typeof(T)), o => (T)o);
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute
-    {
-        public Type m_Type0, m_Type1, m_Type2;
     }
 }

@@ -14,8 +14,8 @@ namespace UnityEngine
         public static IReadOnlyList<string> Drawn => GUI.s_drawn.ToArray();
 
         // One frame of dt seconds (unscaled): Time advances (deltaTime = dt * Time.timeScale); then on every enabled
-        // MonoBehaviour of every active scene object: Start (once), FixedUpdate (once per frame), Update, Invoke
-        // calls and coroutines, LateUpdate, OnGUI, WaitForEndOfFrame coroutines; last, pending Destroy calls run.
+        // MonoBehaviour of every active scene object: Start (once), FixedUpdate (once per frame), Update,
+        // LateUpdate, OnGUI; last, pending Destroy calls run.
         // Objects created during the frame join on the next frame. Exceptions from scripts are logged, not thrown.
         public static void Frame(float dt = 0.05f)
         {
@@ -32,7 +32,6 @@ namespace UnityEngine
                 foreach (var mb in all) if (Runnable(mb) && !mb.m_started) Start(mb);
                 Pass(all, "FixedUpdate");
                 Pass(all, "Update");
-                Coroutines.Step(false);
                 Pass(all, "LateUpdate");
                 GUI.s_drawn.Clear();
                 foreach (var mb in all)
@@ -42,7 +41,6 @@ namespace UnityEngine
                     Engine.Call(mb, "OnGUI");
                 }
                 GUI.ResetState();
-                Coroutines.Step(true);
                 GUI.s_clicks.Clear();
                 Engine.ProcessDestroys();
             }
@@ -84,7 +82,7 @@ namespace UnityEngine
                 go.m_isAsset = true;
                 Engine.Scene.Remove(go);
                 foreach (var c in go.m_comps)
-                    if (c is MonoBehaviour mb) { Coroutines.StopAll(mb); mb.m_running = false; }
+                    if (c is MonoBehaviour mb) mb.m_running = false;
             }
             prefab.m_activeSelf = active;
         }

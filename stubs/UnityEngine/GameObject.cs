@@ -68,9 +68,6 @@ namespace UnityEngine
                 return null;
             }
             if (componentType == typeof(Transform)) return transform;
-            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.m_go = this;
             m_comps.Add(c);

@@ -106,11 +106,9 @@ namespace UnityEngine
         {
             var m = FindMethod(target.GetType(), name);
             if (m == null) return;
-            object result;
-            try { result = m.Invoke(target, null); }
+            try { m.Invoke(target, null); }
             catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return; }
             catch (Exception e) { Debug.LogException(e); return; }
-            if (result is System.Collections.IEnumerator routine && target is MonoBehaviour mb && mb.Alive) mb.StartCoroutine(routine);
         }
 
         internal static void StartScriptable(ScriptableObject so)
@@ -138,7 +136,6 @@ namespace UnityEngine
             foreach (var c in go.m_comps.ToArray())
             {
                 if (!(c is MonoBehaviour mb)) continue;
-                Coroutines.StopAll(mb);
                 if (mb.m_running) { mb.m_running = false; Call(mb, "OnDisable"); }
             }
             foreach (var child in go.transform.m_children.ToArray())
@@ -212,7 +209,6 @@ namespace UnityEngine
             {
                 if (c is MonoBehaviour mb)
                 {
-                    Coroutines.StopAll(mb);
                     if (mb.m_running) { mb.m_running = false; Call(mb, "OnDisable"); }
                     if (mb.m_awoken) Call(mb, "OnDestroy");
                 }
@@ -239,7 +235,6 @@ namespace UnityEngine
                     foreach (var c in g.m_comps.ToArray())
                         if (c is MonoBehaviour mb)
                         {
-                            Coroutines.StopAll(mb);
                             if (mb.m_running) { mb.m_running = false; Call(mb, "OnDisable"); }
                         }
                 foreach (var g in list)
