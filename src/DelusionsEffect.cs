@@ -17,7 +17,6 @@ namespace BrisaVio
     {
         internal static DelusionsEffect Instance;
         private bool _active;
-        private float _next;
         private int _passes;
 
         // Swap groups (matched on the canonical key of the prefab / item name). Only items in the same group ever
@@ -292,7 +291,7 @@ namespace BrisaVio
             // Preloading runs first, so GroupPrefabs has already cached the lists that
             // SwapItemData reads.
             _active = BindingState.IsActive("evrovia_delusions") || _runActive;
-            _next = 0f;
+            _nextPass = 0f;
             _passes = 0;
             if (_active)
             {

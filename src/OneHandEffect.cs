@@ -53,7 +53,7 @@ namespace BrisaVio
             Cursor.visible = true;
             Cursor.lockState = CursorLockMode.None;
             PauseState.SetPaused(true);
-            WKLog.Info("One Hand: paused for the hand choice (keys 1/2 or click).");
+            WKLog.Info("One Hand: paused for the hand choice (keys 1/3 or click).");
         }
 
         /// <summary>

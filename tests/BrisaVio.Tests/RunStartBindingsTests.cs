@@ -125,6 +125,7 @@ namespace BrisaVio.Tests
             Assert.Equal(0f, Time.timeScale);
             Assert.False(CL_GameManager.gMan.pauseMenu.activeSelf);
             Assert.Contains("Only one hand remains.", FrameDriver.Drawn);
+            Assert.True(Logged("One Hand: paused for the hand choice (keys 1/3 or click)."));
             FrameDriver.PressKey(KeyCode.Alpha1);
             FrameDriver.Frame();
             Assert.False(CL_GameManager.gMan.isPaused || PauseState.IsPaused);

@@ -215,6 +215,13 @@ namespace BrisaVio.Tests
             Host.EndRun();
             foreach (string name in ItemGroups.SelectMany(g => g))
                 Assert.Equal(new[] { name, name }, new[] { Data(name).normalSprite.name, Data(name).itemAsset.name });
+            // A second run soon after the first gets its first scene pass right away, not at the last run's next one.
+            FrameDriver.Run(2f);
+            GameObject second = Spawn("Denizen_Roach_Gold", new Vector3(0f, 0f, 6f));
+            Spawn("Denizen_Roach_Lemon", new Vector3(1f, 0f, 6f));
+            Host.StartRun();
+            FrameDriver.Frame();
+            Assert.Equal("Roach_Lemon_Mesh", second.GetComponentInChildren<MeshFilter>().sharedMesh.name);
         }
 
         [Fact]
