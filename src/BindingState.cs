@@ -49,8 +49,7 @@ namespace BrisaVio
         }
 
         /// <summary>
-        /// Clears titles but not ids. QueryById only adds, so an id once seen as selected stays
-        /// active until SetIds replaces the set.
+        /// Clears titles and asks again for every id, so an id no longer selected leaves the set.
         /// </summary>
         internal static void RefreshFromPicker(object __instance)
         {
@@ -84,6 +83,8 @@ namespace BrisaVio
                     // selected.
                     if (result is bool && (bool)result)
                         ActiveIds.Add(def.Id);
+                    else
+                        ActiveIds.Remove(def.Id);
                 }
                 catch (Exception ex)
                 {

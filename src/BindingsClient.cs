@@ -374,8 +374,8 @@ namespace BrisaVio
             catch (Exception ex) { WKLog.Warn("Delusions hand animation failed: " + ex.Message); }
         }
         /// <summary>
-        /// The id enters Done before randomizing, whatever the result. So Start tries only once,
-        /// and the Update and lifecycle hooks then skip the object.
+        /// An id joins Done only when randomizing succeeds, so a failed first try is left to the
+        /// Update retries and the lifecycle hooks.
         /// </summary>
         private static void AfterStart(object __instance)
         {
@@ -384,9 +384,9 @@ namespace BrisaVio
                 Item_Object obj = __instance as Item_Object;
                 if (obj == null || !DelusionsEffect.ActiveForHooks) { return; }
                 int id = obj.GetInstanceID();
-                if (!Done.Add(id)) { return; }
+                if (Done.Contains(id)) { return; }
                 WKLog.Info("Delusions: spawn hook " + obj.name + " (data=" + (obj.itemData == null ? "?" : obj.itemData.prefabName) + ").");
-                DelusionsEffect.RandomizeInstance(obj);
+                if (DelusionsEffect.RandomizeInstance(obj)) { Done.Add(id); }
             }
             catch (Exception ex) { WKLog.Warn("Delusions spawn randomize failed: " + ex.Message); }
         }

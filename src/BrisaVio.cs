@@ -349,6 +349,17 @@ namespace BrisaVio
         private Light _originalSun;
         private LightmapData[] _originalLightmaps;
         private int _originalPixelLights = 4;
+        private bool _originalFog;
+        private float _originalFogDensity;
+        private Color _originalFogColor;
+        private Camera _camera;
+        private CameraClearFlags _originalClearFlags;
+        private Color _originalBackground;
+        // The lights this run switched off, and each zeroed lamp's original field values, for End
+        // to put back.
+        private readonly HashSet<Light> _disabledLights = new HashSet<Light>();
+        private readonly Dictionary<Component, object[]> _lampOriginals = new Dictionary<Component, object[]>();
+        private static readonly string[] LampFields = { "lampActive", "intensity", "emissiveMult" };
         private float _nextScan;
         private bool _lampScanNeeded = true;
         private Light[] _lights;
@@ -373,6 +384,11 @@ namespace BrisaVio
                 _originalAmbientMode = RenderSettings.ambientMode;
                 _originalSun = RenderSettings.sun;
                 _originalLightmaps = LightmapSettings.lightmaps;
+                _originalFog = RenderSettings.fog;
+                _originalFogDensity = RenderSettings.fogDensity;
+                _originalFogColor = RenderSettings.fogColor;
+                _camera = Camera.main;
+                if (_camera != null) { _originalClearFlags = _camera.clearFlags; _originalBackground = _camera.backgroundColor; }
 
                 RenderSettings.ambientMode = AmbientMode.Flat;
                 RenderSettings.ambientLight = Color.black;
@@ -538,6 +554,7 @@ namespace BrisaVio
                 if (IsPlayerOrCameraOwned(light.transform)) continue;
                 if (light.type != LightType.Spot && light.type != LightType.Point && light.type != LightType.Directional && light.type != LightType.Area) continue;
                 light.enabled = false;
+                _disabledLights.Add(light);
                 disabled++;
             }
             if (_lampScanNeeded) ScanLampsOnce();
@@ -560,6 +577,7 @@ namespace BrisaVio
                     Component lamp = all[i] as Component;
                     if (lamp == null) continue;
                     if (IsPlayerOrCameraOwned(lamp.transform)) continue;
+                    SaveLamp(lamp);
                     SetField(lamp, _lampType, "lampActive", false);
                     // Fields whose type does not match the boxed value, for example an intensity
                     // stored as double, are left unchanged.
@@ -570,6 +588,19 @@ namespace BrisaVio
                 WKLog.Info("Darkness: switched off " + done + " active lamp(s).");
             }
             catch (Exception ex) { WKLog.Warn("Darkness lamps failed: " + ex.Message); }
+        }
+
+        // Only the first zeroing of a lamp is saved, so End gets the values it had before the run.
+        private void SaveLamp(Component lamp)
+        {
+            if (_lampOriginals.ContainsKey(lamp)) return;
+            object[] values = new object[LampFields.Length];
+            for (int i = 0; i < LampFields.Length; i++)
+            {
+                FieldInfo f = lamp.GetType().GetField(LampFields[i], BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
+                values[i] = f == null ? null : f.GetValue(lamp);
+            }
+            _lampOriginals[lamp] = values;
         }
 
         private static void SetField(object target, Type type, string name, object value)
@@ -623,6 +654,7 @@ namespace BrisaVio
         {
             if (Instance == null || !Instance.Active || lamp == null) return;
             if (IsPlayerOrCameraOwned(lamp.transform)) return;
+            Instance.SaveLamp(lamp);
             SetField(lamp, lamp.GetType(), "lampActive", false);
             SetField(lamp, lamp.GetType(), "intensity", 0f);
             SetField(lamp, lamp.GetType(), "emissiveMult", 0f);
@@ -677,8 +709,19 @@ namespace BrisaVio
                 // lightmaps remain.
                 if (_originalLightmaps != null && _originalLightmaps.Length > 0) LightmapSettings.lightmaps = _originalLightmaps;
                 try { QualitySettings.pixelLightCount = _originalPixelLights; } catch { }
+                RenderSettings.fog = _originalFog;
+                RenderSettings.fogDensity = _originalFogDensity;
+                RenderSettings.fogColor = _originalFogColor;
+                if (_camera != null) { _camera.clearFlags = _originalClearFlags; _camera.backgroundColor = _originalBackground; }
+                // Lights and lamps that are gone with their level are skipped.
+                foreach (Light light in _disabledLights) if (light != null) light.enabled = true;
+                foreach (KeyValuePair<Component, object[]> lamp in _lampOriginals)
+                    if (lamp.Key != null)
+                        for (int i = 0; i < LampFields.Length; i++) SetField(lamp.Key, lamp.Key.GetType(), LampFields[i], lamp.Value[i]);
             }
             catch { }
+            _disabledLights.Clear();
+            _lampOriginals.Clear();
             if (_flashlightObject != null)
             {
                 UnityEngine.Object.Destroy(_flashlightObject);

@@ -829,6 +829,12 @@ namespace BrisaVio
                     return;
                 }
 
+                // The last run's perks are released before this run's are made.
+                foreach (UnityEngine.Object old in PerkKeepAlive)
+                {
+                    UnityEngine.Object.Destroy(old);
+                }
+                PerkKeepAlive.Clear();
                 int added = 0;
                 for (int i = 0; i < BindingDefs.All.Length; i++)
                 {
@@ -1141,7 +1147,7 @@ namespace BrisaVio
             }
         }
 
-        // The binding perks created for the run UI, kept referenced.
+        // The binding perks created for the run UI, kept referenced until the next run's replace them.
         private static readonly List<UnityEngine.Object> PerkKeepAlive = new List<UnityEngine.Object>();
 
         // Puts the icon sprite back on any runtime binding trinket whose

@@ -33,8 +33,8 @@ namespace BrisaVio
 
         internal void End()
         {
-            _player = null;
             RemoveCurrent();
+            _player = null;
         }
 
         void Update()

@@ -136,8 +136,9 @@ namespace BrisaVio
 
         private static bool Resolve()
         {
-            // The resolved members are cached, so later calls skip the type lookups.
-            if (_spawnListField != null) return true;
+            // The resolved members are cached, so later calls skip the type lookups and give the
+            // same answer.
+            if (_spawnListField != null) return _entryType != null;
             Type tableType = AccessTools.TypeByName("SpawnTable");
             _spawnerType = AccessTools.TypeByName("UT_SPT_Spawner");
             _denizenType = AccessTools.TypeByName("Denizen");

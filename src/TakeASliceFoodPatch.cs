@@ -101,9 +101,9 @@ namespace BrisaVio
                 float step = 0.01f * _foodEaten;
 
                 int count = 0;
-                // FindObjectsOfTypeAll also returns inactive objects and loaded assets; prefab
-                // assets are skipped, or every later spawn (and later run) would inherit the bonus.
-                UnityEngine.Object[] entities = Resources.FindObjectsOfTypeAll(typeof(GameEntity));
+                // The mass forms in the scene, the same set that a breakroom entry clears; prefab
+                // assets are left out, or every later spawn (and later run) would inherit the bonus.
+                UnityEngine.Object[] entities = MassForms.Instances().ToArray();
                 for (int index = 0; index < entities.Length; index++)
                 {
                     GameEntity entity = entities[index] as GameEntity;
@@ -112,7 +112,7 @@ namespace BrisaVio
                         continue;
                     }
                     string lowered = entity.gameObject.name.ToLowerInvariant();
-                    // Matching is by substring of the lowercased object name, so any entity whose
+                    // Matching is by substring of the lowercased object name, so a mass form whose
                     // name contains one of these words receives the bonus.
                     if (lowered.Contains("mass") || lowered.Contains("deathfloor") || lowered.Contains("face") || lowered.Contains("hunter"))
                     {

@@ -687,7 +687,7 @@ namespace BrisaVio
 
         /// <summary>
         /// Searches Addressables for a key that contains the requested item's
-        /// keyword and loads the first one that carries an Item_Object.
+        /// keyword and loads the first one that carries the Item_Object of that name.
         /// </summary>
         private static Item_Object TryAddressableResolve(string name)
         {
@@ -720,17 +720,20 @@ namespace BrisaVio
                             // fails here and is caught below, and the scan goes on with the next
                             // key.
                             GameObject loaded = handle.WaitForCompletion();
-                            if (loaded == null) continue;
+                            if (loaded == null) { Addressables.Release(handle); continue; }
 
                             Item_Object prefab = loaded.GetComponent<Item_Object>();
                             // true includes inactive children in the search.
                             if (prefab == null) prefab = loaded.GetComponentInChildren<Item_Object>(true);
-                            if (prefab != null)
+                            // Another item under the same keyword (plain rebar for the explosive
+                            // one) is passed over and released.
+                            if (prefab != null && string.Equals(prefab.name, name, StringComparison.OrdinalIgnoreCase))
                             {
                                 WKLog.Info("ItemGrant: '" + name + "' resolved via Addressables key '"
                                     + key + "' (" + prefab.name + ").");
                                 return prefab;
                             }
+                            Addressables.Release(handle);
                         }
                         catch (Exception ex)
                         {

@@ -185,10 +185,13 @@ namespace BrisaVio
             _omenSoundPlayed = false;
             _inViewSince = -1f;
             _cooldownUntil = 0f;
-            _penaltyApplied = false;
+            ApplyPenalty(false);
             _baseSpeed = _baseSprint = -1f;
             _clipSearched = false;
+            // Only the clip decoded from the embedded wav is this run's own; a game clip stays.
+            if (_omenClip != null && _omenClip.name == "evrovia_omen") UnityEngine.Object.Destroy(_omenClip);
             _omenClip = null;
+            if (_omenTexture != null) UnityEngine.Object.Destroy(_omenTexture);
             _omenTexture = null;
             if (_ambientCaptured)
             {
@@ -201,6 +204,7 @@ namespace BrisaVio
                 _ambientCaptured = false;
             }
             if (_detect != null) { UnityEngine.Object.Destroy(_detect); _detect = null; }
+            if (_discRenderer != null) UnityEngine.Object.Destroy(_discRenderer.sharedMaterial);
             if (_disc != null) { UnityEngine.Object.Destroy(_disc); _disc = null; }
         }
 

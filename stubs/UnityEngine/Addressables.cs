@@ -46,6 +46,9 @@ namespace UnityEngine.AddressableAssets
             }
             return new AsyncOperationHandle<TObject>(default, AsyncOperationStatus.Failed, new InvalidKeyException(key, typeof(TObject)));
         }
+
+        // Ends a load. The stand-in's assets stay in the registry, so there is nothing to unload.
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) { }
     }
 }
 

@@ -6,21 +6,8 @@ using Xunit;
 
 namespace BrisaVio.Tests
 {
-    public class LightAndSightTests : RunFixture, IDisposable
+    public class LightAndSightTests : RunFixture
     {
-        // Darkness clears the fog and does not put it back; the content set's fog is restored here.
-        private readonly bool _fog = RenderSettings.fog;
-        private readonly float _fogDensity = RenderSettings.fogDensity;
-        private readonly Color _fogColor = RenderSettings.fogColor;
-
-        void IDisposable.Dispose()
-        {
-            Dispose();
-            RenderSettings.fog = _fog;
-            RenderSettings.fogDensity = _fogDensity;
-            RenderSettings.fogColor = _fogColor;
-        }
-
         // Points the player's view: CL_CameraControl turns the camera to this pitch each frame (negative looks up).
         private static void Look(float pitch) { Camera.main.GetComponent<CL_CameraControl>().pitch = pitch; }
 
@@ -79,6 +66,8 @@ namespace BrisaVio.Tests
             Assert.Equal(ambient, RenderSettings.ambientLight);
             Assert.Same(sun, RenderSettings.sun);
             Assert.Same(maps, LightmapSettings.lightmaps);
+            Assert.True(stray.enabled);
+            Assert.Equal(new object[] { true, 1.5f, 1f }, new object[] { lamp.lampActive, lamp.intensity, lamp.emissiveMult });
         }
 
         [Fact]
@@ -145,7 +134,7 @@ namespace BrisaVio.Tests
         [Fact]
         public void HollyWinsOverVioletWithItsImageSoundAndWhiteTint()
         {
-            Start("evrovia_light_from_the_violet", "evrovia_holly");
+            ENT_Player player = Start("evrovia_light_from_the_violet", "evrovia_holly");
             Look(-80f);
             FrameDriver.Run(1.5f);
             Assert.True(Logged("Holly: omen overlay uses the embedded image."));
@@ -155,6 +144,10 @@ namespace BrisaVio.Tests
             Color lit = RenderSettings.ambientLight;
             Assert.True(lit.r == lit.g && lit.r > 0.8f, "white ambient: " + lit);
             Assert.NotNull(GameObject.Find("EvroviaVioletDisc"));
+            // A run that ends with the disc in view takes the movement penalty back.
+            Assert.Equal(-0.7f, player.curBuffs.GetBuff("addSpeed"), 3);
+            Host.EndRun();
+            Assert.Equal(0f, player.curBuffs.GetBuff("addSpeed"));
         }
 
         [Fact]

@@ -143,9 +143,13 @@ namespace BrisaVio.Tests
             Assert.Equal(-0.10f, player.curBuffs.GetBuff("addSpeed"), 3);
             Assert.Equal(0.10f, player.curBuffs.GetBuff("addGravity"), 3);
             DEN_DeathFloor mass = Spawn("Denizen_DeathFloor", player.transform.position + Vector3.forward * 20f).GetComponent<DEN_DeathFloor>();
+            Denizen surface = Spawn("Denizen_Roach", Vector3.forward * 5f).GetComponent<Denizen>();
+            surface.name = "Roach_Surface";
             RunTimersTests.Use("Item_Food_Bar");
             RunTimersTests.Use("Item_Food_Bar");
             Assert.Equal(0.02f, mass.curBuffs.GetBuff("massSpeedMult"), 3);
+            // Only the mass forms, which a breakroom clears, take the bonus: not a roach whose name holds "face".
+            Assert.Equal(0f, surface.curBuffs.GetBuff("massSpeedMult"));
             WorldLoader.instance.LoadLevel("Level_Breakroom_Interlude");
             FrameDriver.Frame();
             Assert.Equal(0f, mass.curBuffs.GetBuff("massSpeedMult"));

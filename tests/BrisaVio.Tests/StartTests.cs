@@ -34,6 +34,9 @@ namespace BrisaVio.Tests
             picker.gameObject.SetActive(false);
             Assert.False(BindingState.IsActive("evrovia_echo"));
             Assert.True(Logged("Selected bindings: ids: evrovia_darkness"));
+            // Another picker closed with nothing selected leaves no binding active.
+            new GameObject("Picker_Other").AddComponent<UI_TrinketPicker>().gameObject.SetActive(false);
+            Assert.False(BindingState.IsActive("evrovia_darkness"));
         }
 
         [Fact]

@@ -173,6 +173,9 @@ namespace BrisaVio.Tests
             string second = player.perks.Single(p => VanillaPerks.Contains(p.id)).id;
             Assert.NotEqual(first, second);
             Assert.True(Logged("Mutated Genes: rolled vanilla perk " + second + "."));
+            // The run's end takes the rolled perk back.
+            Host.EndRun();
+            Assert.DoesNotContain(player.perks, p => VanillaPerks.Contains(p.id));
         }
 
         [Fact]
@@ -212,6 +215,13 @@ namespace BrisaVio.Tests
             FrameDriver.Frame();
             Assert.Equal("Item_EntityScanner", player.hands[0].handSprite.sprite.name);
             Assert.Equal("Item_Hands_EntityScanner(Clone)", player.hands[0].handItem.name);
+            // An item whose data comes after its first frame is still randomized, by the Update retries.
+            Item_Object late = new GameObject("Pickup").AddComponent<Item_Object>();
+            late.gameObject.AddComponent<SpriteRenderer>().sprite = Data("Item_Hammer").normalSprite;
+            FrameDriver.Frame();
+            late.itemData = new Item { prefabName = "Item_Flashlight" };
+            FrameDriver.Frame();
+            Assert.Equal("Item_EntityScanner", late.GetComponent<SpriteRenderer>().sprite.name);
             Host.EndRun();
             foreach (string name in ItemGroups.SelectMany(g => g))
                 Assert.Equal(new[] { name, name }, new[] { Data(name).normalSprite.name, Data(name).itemAsset.name });
