@@ -39,7 +39,7 @@ namespace BrisaVio
 
                 WKLog.Info("Run started, selected bindings: " + BindingState.Describe());
 
-                // 1.5.3: grant a real vanilla item into a hand.
+                // Grant a real vanilla item into a hand.
                 VanillaItemGrant.GrantForActive(player);
                 if (ItemGrantRetry.Instance != null)
                 {
@@ -60,7 +60,7 @@ namespace BrisaVio
 
                 ReattachIcons();
 
-                // 1.3 stat effects: real vanilla buffs (walk, jump,
+                // Stat effects: real vanilla buffs (walk, jump,
                 // climb, stamina, grip, gravity).
                 if (BindingState.IsActive("evrovia_old_bones"))
                 {
@@ -129,7 +129,7 @@ namespace BrisaVio
                     Safe("delusions", () => delusions.Begin(player));
                 }
 
-                // 1.5.5: One Hand.
+                // One Hand.
                 if (BindingState.IsActive("evrovia_one_hand"))
                 {
                     BuffService.Apply(
