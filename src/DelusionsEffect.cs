@@ -1037,7 +1037,7 @@ namespace BrisaVio
                 if (go.transform.parent != null && go.transform.parent.GetComponentInParent<Item_Object>() != null) continue;
                 Item_Object item = go.GetComponent<Item_Object>();
                 if (item == null) item = go.GetComponentInChildren<Item_Object>(true);
-                string name = ((UnityEngine.Object)go).name;
+                string name = go.name;
                 if (item != null && item.itemData != null)
                 {
                     // Prefab name first, then item name.

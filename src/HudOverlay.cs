@@ -40,8 +40,7 @@ namespace BrisaVio
                     WKLog.Info("=== Evrovia status ===");
                     WKLog.Info("Selected bindings: " + BindingState.Describe() + ".");
                     SpawnAudit.LogPools();
-                    ENT_Player p = ENT_Player.GetPlayer();
-                    BuffAudit.LogRunBuffs(p);
+                    BuffAudit.LogRunBuffs(ENT_Player.GetPlayer());
                 }
             }
             catch

@@ -122,8 +122,7 @@ namespace BrisaVio
                 if (!_loggedNoPrefab) { _loggedNoPrefab = true; WKLog.Warn("MassForms: no mass prefab in the denizen database."); }
                 return;
             }
-            Vector3 fwd = player.transform.forward;
-            Vector3 pos = player.transform.position + fwd * 18f + Vector3.up * 2f;
+            Vector3 pos = player.transform.position + player.transform.forward * 18f + Vector3.up * 2f;
             UnityEngine.Object.Instantiate(prefab, pos, Quaternion.identity);
             WKLog.Info("MassForms: spawned " + prefab.name + " 18m ahead (mass bindings active).");
         }

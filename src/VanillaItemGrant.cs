@@ -46,19 +46,18 @@ namespace BrisaVio
         {
             string[] names;
             if (!Table.TryGetValue(bindingId, out names)) return null;
-            string[] captured = names;
             // Items are resolved each time the delegate runs, not when the factory is built.
             // Bindings missing from Table get a null factory.
             return delegate()
             {
                 List<Item_Object> result = new List<Item_Object>();
-                for (int i = 0; i < captured.Length; i++)
+                for (int i = 0; i < names.Length; i++)
                 {
-                    Item_Object item = Resolve(captured[i]);
+                    Item_Object item = Resolve(names[i]);
                     if (item != null) result.Add(item);
                 }
                 WKLog.Info("ItemGrant[factory]: " + bindingId + " -> " + result.Count
-                    + " item(s) " + String.Join(",", captured) + ".");
+                    + " item(s) " + String.Join(",", names) + ".");
                 // Status holds whatever the last factory call or Verify wrote.
                 Status = result.Count > 0 ? "factory " + result.Count : "factory empty";
                 return result;
