@@ -95,7 +95,7 @@ namespace BrisaVio
                 {
                     return;
                 }
-                _foodEaten = _foodEaten + 1;
+                _foodEaten++;
                 // step is the total bonus, not an increment: the third food gives 0.03. It is
                 // applied under a single buff id each time.
                 float step = 0.01f * _foodEaten;

@@ -159,10 +159,10 @@ namespace BrisaVio
             {
                 return null;
             }
-            GameObject game = entry as GameObject;
-            if (game != null)
+            GameObject go = entry as GameObject;
+            if (go != null)
             {
-                return game;
+                return go;
             }
             Component component = entry as Component;
             return component != null ? component.gameObject : null;
@@ -175,20 +175,20 @@ namespace BrisaVio
             {
                 return null;
             }
-            for (int index = 0; index < list.Count; index = index + 1)
+            for (int index = 0; index < list.Count; index++)
             {
-                GameObject game = AsGameObject(list[index]);
-                if (game == null)
+                GameObject go = AsGameObject(list[index]);
+                if (go == null)
                 {
                     continue;
                 }
-                string lowered = game.name.ToLowerInvariant();
+                string lowered = go.name.ToLowerInvariant();
                 // The name is lowercased before matching, so the keyword must be lowercase to
                 // match. When several prefabs match, list order decides. A null keyword makes
                 // Contains throw.
                 if (lowered.Contains(keyword))
                 {
-                    return game;
+                    return go;
                 }
             }
             return null;
@@ -218,7 +218,7 @@ namespace BrisaVio
                 {
                     MethodInfo addPerk = FindAddPerk();
                     // If no AddPerk method is found, no perks are granted and no ids are recorded.
-                    for (int index = 0; index < perks.Count && addPerk != null; index = index + 1)
+                    for (int index = 0; index < perks.Count && addPerk != null; index++)
                     {
                         object perk = perks[index];
                         if (perk == null)
@@ -238,7 +238,7 @@ namespace BrisaVio
                         // is called with (perk, 1, true).
                         ParameterInfo[] parameters = addPerk.GetParameters();
                         object[] args = new object[parameters.Length];
-                        for (int parameter = 0; parameter < parameters.Length; parameter = parameter + 1)
+                        for (int parameter = 0; parameter < parameters.Length; parameter++)
                         {
                             Type type = parameters[parameter].ParameterType;
                             if (type.IsInstanceOfType(perk))
@@ -274,7 +274,7 @@ namespace BrisaVio
                         MethodInfo add = inventory.GetType().GetMethod(
                             "AddItemToInventoryCenter",
                             BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                        for (int index = 0; index < items.Count; index = index + 1)
+                        for (int index = 0; index < items.Count; index++)
                         {
                             object tuple = items[index];
                             if (tuple == null)
@@ -301,7 +301,7 @@ namespace BrisaVio
                     Inventory inventory = ENT_Player.GetInventory();
                     if (inventory != null)
                     {
-                        for (int count = 0; count < (int)pouches; count = count + 1)
+                        for (int count = 0; count < (int)pouches; count++)
                         {
                             inventory.AddExtraPouch();
                         }
@@ -322,7 +322,7 @@ namespace BrisaVio
         {
             MethodInfo[] methods = typeof(ENT_Player).GetMethods(
                 BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            for (int index = 0; index < methods.Length; index = index + 1)
+            for (int index = 0; index < methods.Length; index++)
             {
                 if (methods[index].Name == "AddPerk" && methods[index].GetParameters().Length > 0)
                 {
