@@ -483,7 +483,7 @@ namespace BrisaVio
                 if (inRange)
                 {
                     if (_inViewSince < 0f && Time.unscaledTime >= _cooldownUntil) _inViewSince = Time.unscaledTime;
-                    if (!_omenActive && _inViewSince >= 0f && Time.unscaledTime - _inViewSince >= DamagePerSecond)
+                    if (!_omenActive && _inViewSince >= 0f && Time.unscaledTime - _inViewSince >= 0.2f)
                     {
                         _omenActive = true;
                         _omenStart = Time.unscaledTime;
