@@ -69,8 +69,8 @@ namespace BrisaVio
 
         private void TrySpawn()
         {
-            List<Component> m = MassForms.InstancesOf("DEN_DeathFloor");
-            if (m.Count == 0) return; // Mass not active yet
+            List<Component> masses = MassForms.InstancesOf("DEN_DeathFloor");
+            if (masses.Count == 0) return; // Mass not active yet
 
             List<GameObject> pool = DenizenCatalog.Get("face");
             if (pool.Count == 0)

@@ -62,7 +62,7 @@ namespace BrisaVio
             }
         }
 
-        static void TryPatch(Harmony harmony, string target, string postfixName)
+        static void TryPatch(Harmony harmony, string target, string handlerName)
         {
             try
             {
@@ -72,14 +72,14 @@ namespace BrisaVio
                     WKLog.Warn("Fragile: " + target + " not found.");
                     return;
                 }
-                HarmonyMethod post = new HarmonyMethod(typeof(FragileScriptedDeathPatch).GetMethod(postfixName,
+                HarmonyMethod handler = new HarmonyMethod(typeof(FragileScriptedDeathPatch).GetMethod(handlerName,
                     BindingFlags.Static | BindingFlags.NonPublic));
                 // The zone and mother hooks run as prefixes, before the game's method body; the
                 // heater hook runs after FixedUpdate.
-                if (postfixName == "BeforeZoneEnter" || postfixName == "BeforeMotherKill")
-                    harmony.Patch(original, prefix: post);
+                if (handlerName == "BeforeZoneEnter" || handlerName == "BeforeMotherKill")
+                    harmony.Patch(original, prefix: handler);
                 else
-                    harmony.Patch(original, postfix: post);
+                    harmony.Patch(original, postfix: handler);
                 WKLog.Info("Fragile: patched " + target + ".");
             }
             catch (Exception e)
@@ -103,16 +103,16 @@ namespace BrisaVio
                 if (player == null) return;
                 // The Kill(string) overload is tried first with "fragile"; source only goes into
                 // the log line.
-                MethodInfo m = typeof(GameEntity).GetMethod("Kill", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance,
+                MethodInfo killWithSource = typeof(GameEntity).GetMethod("Kill", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance,
                     null, new System.Type[] { typeof(string) }, null);
-                if (m != null)
-                    m.Invoke(player, new object[] { "fragile" });
+                if (killWithSource != null)
+                    killWithSource.Invoke(player, new object[] { "fragile" });
                 else
                 {
                     // With several Kill overloads this lookup throws an ambiguous match exception,
                     // which the catch below logs.
-                    MethodInfo m2 = typeof(GameEntity).GetMethod("Kill", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-                    if (m2 != null) m2.Invoke(player, null);
+                    MethodInfo plainKill = typeof(GameEntity).GetMethod("Kill", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                    if (plainKill != null) plainKill.Invoke(player, null);
                 }
                 WKLog.Info("Fragile: scripted death triggered (" + source + ").");
             }

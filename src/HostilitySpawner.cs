@@ -38,12 +38,12 @@ namespace BrisaVio
             _next = Time.unscaledTime + 15f;
             _spawned = 0;
             if (!_active) return;
-            List<GameObject> lam = LambdaCatalog.Get();
-            if (lam.Count <= 0)
+            List<GameObject> lambda = LambdaCatalog.Get();
+            if (lambda.Count <= 0)
             {
                 DenizenCatalog.Get("small");
             }
-            WKLog.Info("Hostility: LAMBDA pool = " + lam.Count
+            WKLog.Info("Hostility: LAMBDA pool = " + lambda.Count
                 + " (fallback small=" + DenizenCatalog.Get("small").Count + "), max " + MaxSpawns + " spawns.");
         }
 

@@ -16,7 +16,7 @@ namespace BrisaVio
         /// </summary>
         private static readonly string[] TypeNames = { "DEN_DeathFloor", "DEN_Face", "DEN_Hunter" };
         private static Type[] _types;
-        private static float _nextEnsure;
+        private static float _nextMass;
         private static bool _loggedNoPrefab;
 
         internal static void Resolve()
@@ -108,10 +108,10 @@ namespace BrisaVio
         // The Mass kills on contact, so it is never spawned in a safe area.
         internal static void EnsureMass(ENT_Player player)
         {
-            if (player == null || Time.unscaledTime < _nextEnsure || InSafeArea()) return;
+            if (player == null || Time.unscaledTime < _nextMass || InSafeArea()) return;
             // Instances() counts all three types, so a live Face or Hunter also blocks a Mass
             // spawn.
-            _nextEnsure = Time.unscaledTime + 5f;
+            _nextMass = Time.unscaledTime + 5f;
             if (Instances().Count > 0) return;
             GameObject prefab = FindDenizenPrefab("deathfloor");
             // "deathfloor" is tried first, and "mass" is the fallback.

@@ -63,7 +63,7 @@ namespace BrisaVio
                 // _current is stored only after Invoke returns, so a throwing AddPerk leaves
                 // nothing for RemoveCurrent to undo.
                 _current = picked;
-                WKLog.Info("Mutated Genes: rolled vanilla perk " + ReadName(picked) + ".");
+                WKLog.Info("Mutated Genes: rolled vanilla perk " + ReadId(picked) + ".");
             }
             catch (Exception e) { WKLog.Warn("Mutated Genes failed: " + e.Message); }
         }
@@ -108,17 +108,17 @@ namespace BrisaVio
             try
             {
                 if (_current == null || _player == null) return;
-                string name = ReadName(_current);
+                string id = ReadId(_current);
                 MethodInfo remove = typeof(ENT_Player).GetMethod("RemovePerk", new Type[] { typeof(string), typeof(bool) });
                 // Removal is keyed by the perk's id field. Without an id nothing is removed, but
                 // _current still clears.
-                if (remove != null && name != null) remove.Invoke(_player, new object[] { name, true });
+                if (remove != null && id != null) remove.Invoke(_player, new object[] { id, true });
                 _current = null;
             }
             catch { }
         }
 
-        private static string ReadName(object perk)
+        private static string ReadId(object perk)
         {
             FieldInfo f = perk.GetType().GetField("id", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
             return f == null ? null : f.GetValue(perk) as string;

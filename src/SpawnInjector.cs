@@ -354,13 +354,13 @@ namespace BrisaVio
                 var instanceField = worldType.GetField("instance", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
                 object world = instanceField == null ? null : instanceField.GetValue(null);
                 if (world == null) return false;
-                var levelGetter = worldType.GetMethod("GetCurrentLevel",
+                var getCurrent = worldType.GetMethod("GetCurrentLevel",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-                object level = levelGetter == null ? null : levelGetter.Invoke(world, null);
+                object level = getCurrent == null ? null : getCurrent.Invoke(world, null);
                 if (level == null) return false;
-                var levelGetter2 = level.GetType().GetMethod("GetLevel",
+                var getLevel = level.GetType().GetMethod("GetLevel",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-                object levelData = levelGetter2 == null ? null : levelGetter2.Invoke(level, null);
+                object levelData = getLevel == null ? null : getLevel.Invoke(level, null);
                 if (levelData == null) return false;
                 var levelDataType = levelData.GetType();
                 var safeField = levelDataType.GetField("safeArea");
