@@ -250,7 +250,7 @@ namespace BrisaVio
                 a = Mathf.Clamp01(a * (1f + grain * 0.35f) + grain * 0.05f);
                 float streak = grain * 0.05f;
                 pixels[y * size + x] = new Color(
-                    Mathf.Clamp01(0.84f + streak), Mathf.Clamp01(0.8f + streak), Mathf.Clamp01(1f), a);
+                    Mathf.Clamp01(0.84f + streak), Mathf.Clamp01(0.8f + streak), 1f, a);
             }
             _omenTexture.SetPixels(pixels);
             _omenTexture.Apply();
@@ -266,7 +266,7 @@ namespace BrisaVio
                 // Pale violet (or white for Holly) ambience over a bright, undarkened base,
                 // pushed up as the omen builds.
                 Color target = _holly
-                    ? new Color(1.0f, 1f, 1f)
+                    ? Color.white
                     : new Color(0.86f, 0.82f, 1.0f);
                 // At _omen = 1 the colour moves only 80% toward the target. At 0 it is exactly the
                 // original.
