@@ -103,11 +103,11 @@ namespace BrisaVio
                 int count = 0;
                 // The mass forms in the scene, the same set that a breakroom entry clears; prefab
                 // assets are left out, or every later spawn (and later run) would inherit the bonus.
-                UnityEngine.Object[] entities = MassForms.Instances().ToArray();
-                for (int index = 0; index < entities.Length; index++)
+                List<Component> instances = MassForms.Instances();
+                for (int index = 0; index < instances.Count; index++)
                 {
-                    GameEntity entity = entities[index] as GameEntity;
-                    if (entity == null || !entity.gameObject.scene.IsValid())
+                    GameEntity entity = instances[index] as GameEntity;
+                    if (entity == null)
                     {
                         continue;
                     }
