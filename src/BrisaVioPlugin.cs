@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using BepInEx;
 using HarmonyLib;
@@ -33,24 +32,17 @@ namespace BrisaVio
 
         private static void LoadIcons()
         {
-            Assembly asm = typeof(BrisaVioPlugin).Assembly;
             for (int i = 0; i < BindingDefs.All.Length; i++)
             {
                 BindingDef def = BindingDefs.All[i];
                 try
                 {
-                    using (Stream stream = asm.GetManifestResourceStream("BrisaVio.images." + def.IconFile))
-                    {
-                        if (stream == null) { WKLog.Warn("Icon missing: " + def.IconFile); continue; }
-                        byte[] data = new byte[stream.Length];
-                        stream.Read(data, 0, data.Length);
-                        Texture2D tex = new Texture2D(2, 2);
-                        tex.name = def.Id;
-                        if (!ImageConversion.LoadImage(tex, data)) { WKLog.Warn("Icon unreadable: " + def.IconFile); continue; }
-                        Sprite sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
-                        sprite.name = def.Id;
-                        IconSprites[def.Id] = sprite;
-                    }
+                    Texture2D tex = VioletOrb.LoadEmbeddedTexture("BrisaVio.images." + def.IconFile);
+                    if (tex == null) { WKLog.Warn("Icon missing or unreadable: " + def.IconFile); continue; }
+                    tex.name = def.Id;
+                    Sprite sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+                    sprite.name = def.Id;
+                    IconSprites[def.Id] = sprite;
                 }
                 catch (Exception ex) { WKLog.Warn("Icon " + def.IconFile + " failed: " + ex.Message); }
             }

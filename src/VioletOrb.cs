@@ -337,8 +337,8 @@ namespace BrisaVio
             WKLog.Warn("Omen sound: no matching clip found. Loaded clips: " + sb);
         }
 
-        // Loads an image embedded in this mod DLL as a texture.
-        private static Texture2D LoadEmbeddedTexture(string resourceName)
+        // Loads an image embedded in this mod DLL as a texture (the omen image and the binding icons).
+        internal static Texture2D LoadEmbeddedTexture(string resourceName)
         {
             try
             {
@@ -369,7 +369,7 @@ namespace BrisaVio
             }
             catch (Exception e)
             {
-                WKLog.Warn("Holly omen texture failed: " + e.Message);
+                WKLog.Warn("Embedded texture " + resourceName + " failed: " + e.Message);
                 return null;
             }
         }
